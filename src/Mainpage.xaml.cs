@@ -240,8 +240,8 @@ namespace SilverlightApplication18
                 int currentIndex = itemsSource.IndexOf(e.Options.Destination.DataContext);
 
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
-                // The index is taken before the source copy is removed. Reordering inside one list
-                // therefore counts the item still at its old place.
+                // The index is taken after the source copy is removed on DragComplete. Reordering inside
+                // one list therefore no longer counts the item at its old place.
                 int insertIndex = (operation.DropPosition == DropPosition.Before) ? currentIndex : currentIndex + 1;
 
                 itemsSource.Insert(insertIndex, operation.Payload);
