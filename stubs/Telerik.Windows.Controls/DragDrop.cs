@@ -109,9 +109,11 @@ public static class RadDragAndDropManager
             Raise(DragStatus.DragInProgress, source, DragInfo);
             return;
         }
-        var possible = Raise(DragStatus.DropSourceQuery, source, DragQuery) == true & Raise(DragStatus.DropDestinationQuery, destination, DropQuery) == true;
-        Raise(possible ? DragStatus.DropPossible : DragStatus.DropImpossible, source, DragInfo);
-        Raise(options.Status, destination, DropInfo);
+        var sourceAllows = Raise(DragStatus.DropSourceQuery, source, DragQuery) == true;
+        var destinationAllows = Raise(DragStatus.DropDestinationQuery, destination, DropQuery) == true;
+        var status = sourceAllows && destinationAllows ? DragStatus.DropPossible : DragStatus.DropImpossible;
+        Raise(status, source, DragInfo);
+        Raise(status, destination, DropInfo);
     }
 
     // The source gives the item up (DragComplete) before the destination takes it (DropComplete).
