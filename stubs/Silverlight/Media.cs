@@ -1,5 +1,5 @@
-// Stand-in for Silverlight's System.Windows.Media, .Media.Animation, .Shapes, .Input, .Threading and .Browser:
-// the members that the project, its XAML and the drag and drop replacement call.
+// Stand-in for Silverlight's System.Windows.Media, .Controls.Primitives, .Media.Animation, .Shapes, .Input,
+// .Threading and .Browser: the members that the project, its XAML and the drag and drop replacement call.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -37,6 +37,29 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
+    }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+    // The host lays out and renders an open popup at its offsets, above the page; it is never hit.
+    public class Popup : FrameworkElement
+    {
+        internal static readonly List<Popup> Open = new();
+
+        public UIElement Child { get => VisualChild; set => VisualChild = (FrameworkElement)value; }
+        public double HorizontalOffset { get; set; }
+        public double VerticalOffset { get; set; }
+
+        public bool IsOpen
+        {
+            get => Open.Contains(this);
+            set
+            {
+                Open.Remove(this);
+                if (value) Open.Add(this);
+            }
+        }
     }
 }
 
