@@ -157,8 +157,9 @@ public class StackPanel : Panel
     {
         foreach (var child in VisualChildren)
         {
-            child.Arrange(x, y, width, child.Measure());
-            y += child.Measure();
+            var childHeight = child.Measure();
+            child.Arrange(x, y, width, childHeight);
+            y += childHeight;
         }
     }
 }

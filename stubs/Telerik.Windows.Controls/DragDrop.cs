@@ -54,8 +54,9 @@ public static class RadDragAndDropManager
         DragDropEventArgs args = null;
         for (var e = element; e != null && args?.Handled != true; e = VisualTreeHelper.GetParent(e))
         {
-            if (e.GetValue(handlers) is EventHandler<DragDropQueryEventArgs> query) query(e, (DragDropQueryEventArgs)(args = new DragDropQueryEventArgs { Options = options }));
-            else (e.GetValue(handlers) as EventHandler<DragDropEventArgs>)?.Invoke(e, args = new DragDropEventArgs { Options = options });
+            var handler = e.GetValue(handlers);
+            if (handler is EventHandler<DragDropQueryEventArgs> query) query(e, (DragDropQueryEventArgs)(args = new DragDropQueryEventArgs { Options = options }));
+            else (handler as EventHandler<DragDropEventArgs>)?.Invoke(e, args = new DragDropEventArgs { Options = options });
         }
         return (args as DragDropQueryEventArgs)?.QueryResult;
     }
