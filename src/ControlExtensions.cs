@@ -20,8 +20,7 @@ namespace SilverlightApplication18
             // Tries three lookups in order, cheapest first: the logical parent, then the owner of
             // an item container, then a walk up the visual tree. The result is null when none of
             // the three finds an ItemsControl.
-            ItemsControl item = null;
-            item = target.Parent as ItemsControl;
+            ItemsControl item = target.Parent as ItemsControl;
             
             if (item != null)
             {
@@ -70,9 +69,9 @@ namespace SilverlightApplication18
         /// </summary>
         /// <typeparam name="T">The child's FrameworkElement type.</typeparam>
         /// <param name="target">The target.</param>
-        /// <param name="templtePartName">Name of the templte part.</param>
+        /// <param name="templatePartName">Name of the template part.</param>
         /// <returns>The templated child.</returns>
-        public static T GetTemplateChild<T>(this Control target, string templtePartName)
+        public static T GetTemplateChild<T>(this Control target, string templatePartName)
             where T : FrameworkElement
         {
             if (target == null)
@@ -90,7 +89,7 @@ namespace SilverlightApplication18
 
             // Template part names are registered in the namescope of the template root, so
             // FindName has to be called on the first visual child and not on the control itself.
-            return (VisualTreeHelper.GetChild(target, 0) as FrameworkElement).FindName(templtePartName) as T;
+            return (VisualTreeHelper.GetChild(target, 0) as FrameworkElement).FindName(templatePartName) as T;
         }
     }
 }
