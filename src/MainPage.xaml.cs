@@ -37,9 +37,9 @@ namespace SilverlightApplication18
             // Only sources that are ContentControls get a custom cue, since the cue reuses their
             // ContentTemplate. Any other source is still allowed to drag, because QueryResult is
             // set to true below.
-            ContentControl items = e.Options.Source as ContentControl;
+            ContentControl contentControl = e.Options.Source as ContentControl;
             
-            if (e.Options.Status == DragStatus.DragQuery && items != null)
+            if (e.Options.Status == DragStatus.DragQuery && contentControl != null)
             {
                 FrameworkElement itemToDrag = e.Options.Source;
             
@@ -51,7 +51,7 @@ namespace SilverlightApplication18
             
                 // Set the drag visual item's data context.
                 visual.Content = itemToDrag.DataContext;
-                visual.ContentTemplate = items.ContentTemplate;
+                visual.ContentTemplate = contentControl.ContentTemplate;
             
                 // Apply the custom visual.
                 e.Options.DragCue = visual;
@@ -77,13 +77,11 @@ namespace SilverlightApplication18
             // We need to remove the item from the list as soon as the drag completes successfully.
             if (e.Options.Status == DragStatus.DragComplete)
             {
-                parentList = source.FindItemsControlParent();
                 // Removing the item on DragComplete runs separately from the insert done in
                 // OnDropInfo. When an item is reordered within one list, the copy at the original
                 // index is removed, and Remove takes out the first match it finds.
-                IList szList = parentList.ItemsSource as IList;
-                operation = e.Options.Payload as DragDropOperation;
-                szList.Remove(operation.Payload);
+                IList itemsSource = parentList.ItemsSource as IList;
+                itemsSource.Remove(operation.Payload);
             }
 
             StatusText.Text = e.Options.Status.ToString();
@@ -117,16 +115,15 @@ namespace SilverlightApplication18
                 }
 
                 GeneralTransform tr = destination.TransformToVisual(null);
-                Point p = default(Point);
                 // This is the item's top-left corner in root coordinates, the same space used by
                 // CurrentDragPoint.
-                Point cd = tr.Transform(p);
+                Point itemTopLeft = tr.Transform(default(Point));
 
                 // Check if we are dropping before the midpoint in the item.
-                Point pc = e.Options.CurrentDragPoint;
+                Point dragPoint = e.Options.CurrentDragPoint;
                 // For a 20 px high item whose top is at Y 100, a point at Y 109 gives 9 < 10, so
                 // the drop goes before. A point at Y 110 or lower goes after.
-                bool isBefore = (pc.Y - cd.Y) < (destination.ActualHeight / 2);
+                bool isBefore = (dragPoint.Y - itemTopLeft.Y) < (destination.ActualHeight / 2);
 
                 // Set DropPosition.
                 operation.DropPosition = isBefore ? DropPosition.Before : DropPosition.After;
@@ -180,8 +177,8 @@ namespace SilverlightApplication18
                 DragDropOperation operation = e.Options.Payload as DragDropOperation;
                 // The indicator sits in the same Grid as the ItemsPresenter, so it is offset in
                 // the coordinate space of the item's parent.
-                UIElement itemsHostScrollViewer = VisualTreeHelper.GetParent(destination) as UIElement;
-                Point destinationTranslate = (destination as ListBoxItem).TransformToVisual(itemsHostScrollViewer).Transform(new Point());
+                UIElement itemsHost = VisualTreeHelper.GetParent(destination) as UIElement;
+                Point destinationTranslate = destination.TransformToVisual(itemsHost).Transform(new Point());
                 // After uses the item's bottom edge, which is its top plus ActualHeight.
                 double indicatorOffset = (operation.DropPosition == DropPosition.Before) ? destinationTranslate.Y : destinationTranslate.Y + destination.ActualHeight;
 
@@ -201,9 +198,8 @@ namespace SilverlightApplication18
                 FrameworkElement indicator = childElement.FindName("DropCueElement") as FrameworkElement;
 
                 // Position the indicator element.
-                DragDropOperation operation = e.Options.Payload as DragDropOperation;
-                var itemsHostScrollViewer = senderListBox.GetTemplateChild<FrameworkElement>("ItemsPresenterElement");
-                Panel itemsPanel = VisualTreeHelper.GetChild(itemsHostScrollViewer, 0) as Panel;
+                var itemsPresenter = senderListBox.GetTemplateChild<FrameworkElement>("ItemsPresenterElement");
+                Panel itemsPanel = VisualTreeHelper.GetChild(itemsPresenter, 0) as Panel;
                 
                 if (itemsPanel != null)
                 {
